@@ -43,8 +43,8 @@ namespace Edit_Python_IIS_Configurator
         /// </summary>
         private bool AsCgi = true;
         /// <summary>
-        /// Set false by any failed settings check. Window_Loaded then shuts down without changing
-        /// IIS.
+        /// Set false by any failed settings check or cleanup. Window_Loaded then shuts down without
+        /// changing IIS.
         /// </summary>
         private bool Start = true;
         /// <summary>
@@ -106,7 +106,7 @@ namespace Edit_Python_IIS_Configurator
                     // gets the administrator message.
                     Log($"Cleanup failed: {ex}");
                     MessageBox.Show("Epics must be launched as Administrator !", "Error");
-                    Close();
+                    Start = false;
                 }
             }
         }
@@ -144,16 +144,18 @@ namespace Edit_Python_IIS_Configurator
         {
             try
             {
-                ServerManager serverManager = new ServerManager();
-                if (serverManager.Sites[Name] != null)
+                using (ServerManager serverManager = new ServerManager())
                 {
-                    Site site = serverManager.Sites[Name];
-                    serverManager.Sites.Remove(site);
-                    if (File.Exists(Path + "\\web.config"))
+                    if (serverManager.Sites[Name] != null)
                     {
-                        File.Delete(Path + "\\web.config");
+                        Site site = serverManager.Sites[Name];
+                        serverManager.Sites.Remove(site);
+                        if (File.Exists(Path + "\\web.config"))
+                        {
+                            File.Delete(Path + "\\web.config");
+                        }
+                        serverManager.CommitChanges();
                     }
-                    serverManager.CommitChanges();
                 }
             }
             catch (System.UnauthorizedAccessException)
@@ -167,83 +169,85 @@ namespace Edit_Python_IIS_Configurator
         /// </summary>
         private void CleanCGI(string FullPath)
         {
-            ServerManager serverManager = new ServerManager();
-            int ConfigIndex = 0;
-            Microsoft.Web.Administration.Configuration config = serverManager.GetApplicationHostConfiguration();
-            ConfigurationSection fastCgiElement = config.GetSection("appSettings");
-            try
+            using (ServerManager serverManager = new ServerManager())
             {
-                fastCgiElement = config.GetSection("system.webServer/fastCgi");
-            }
-            catch (COMException)
-            {
-                AsCgi = false;
-                MessageBox.Show("Le module CGI n'est pas installée !", "Erreur CGI");
-            }
+                int ConfigIndex = 0;
+                Microsoft.Web.Administration.Configuration config = serverManager.GetApplicationHostConfiguration();
+                ConfigurationSection fastCgiElement = config.GetSection("appSettings");
+                try
+                {
+                    fastCgiElement = config.GetSection("system.webServer/fastCgi");
+                }
+                catch (COMException)
+                {
+                    AsCgi = false;
+                    MessageBox.Show("Le module CGI n'est pas installée !", "Erreur CGI");
+                }
             
 
-            if (AsCgi)
-            {
-                ConfigurationElementCollection applicationCollection = fastCgiElement.GetCollection();
-
-                while (ConfigIndex < applicationCollection.Count)
+                if (AsCgi)
                 {
-                    if ((string)applicationCollection[ConfigIndex]["fullpath"] == FullPath)
-                    {
-                        ConfigurationElement application = applicationCollection[ConfigIndex];
-                        ConfigurationElementCollection transferVariablesCollection = application.GetCollection("environmentVariables");
+                    ConfigurationElementCollection applicationCollection = fastCgiElement.GetCollection();
 
-                        foreach (ConfigurationElement environment in transferVariablesCollection)
+                    while (ConfigIndex < applicationCollection.Count)
+                    {
+                        if ((string)applicationCollection[ConfigIndex]["fullpath"] == FullPath)
                         {
-                            var name = environment["name"].ToString();
-                            // MEDIAN_MQTT_ variables are never carried over, whatever their case.
-                            // ConfigCGI strips them from settings as well.
-                            if (!name.StartsWith("MEDIAN_MQTT_", StringComparison.OrdinalIgnoreCase))
+                            ConfigurationElement application = applicationCollection[ConfigIndex];
+                            ConfigurationElementCollection transferVariablesCollection = application.GetCollection("environmentVariables");
+
+                            foreach (ConfigurationElement environment in transferVariablesCollection)
                             {
-                                // These three names match ignoring case, unlike the prefix checks
-                                // below. Each name fits at most one branch. KeepEnv.Add still
-                                // throws if the old entry lists a name twice.
-                                if (name.Equals("SERVER_MODE", StringComparison.OrdinalIgnoreCase) ||
-                                    name.Equals("SERVER_MODE_TEXT", StringComparison.OrdinalIgnoreCase) ||
-                                    name.Equals("SERVER_MODE_COLOR", StringComparison.OrdinalIgnoreCase))
+                                var name = environment["name"].ToString();
+                                // MEDIAN_MQTT_ variables are never carried over, whatever their case.
+                                // ConfigCGI strips them from settings as well.
+                                if (!name.StartsWith("MEDIAN_MQTT_", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    KeepEnv.Add(name, environment["value"].ToString());
-                                }
-                                if (environment["name"].ToString().StartsWith(BeginEnv))
-                                {
-                                    KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
-                                }
-                                if (environment["name"].ToString().StartsWith(BeginEnvFetcher))
-                                {
-                                    KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
-                                }
-                                if (environment["name"].ToString().StartsWith(BeginEnvWs))
-                                {
-                                    KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
-                                }
-                                if (environment["name"].ToString().StartsWith("SENTRY_"))
-                                {
-                                    KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
-                                }
-                                if (environment["name"].ToString().StartsWith("WSGI_"))
-                                {
-                                    KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
-                                }
-                                if (environment["name"].ToString() == "REPORTING_FOLDER")
-                                {
-                                    KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                    // These three names match ignoring case, unlike the prefix checks
+                                    // below. Each name fits at most one branch. KeepEnv.Add still
+                                    // throws if the old entry lists a name twice.
+                                    if (name.Equals("SERVER_MODE", StringComparison.OrdinalIgnoreCase) ||
+                                        name.Equals("SERVER_MODE_TEXT", StringComparison.OrdinalIgnoreCase) ||
+                                        name.Equals("SERVER_MODE_COLOR", StringComparison.OrdinalIgnoreCase))
+                                    {
+                                        KeepEnv.Add(name, environment["value"].ToString());
+                                    }
+                                    if (environment["name"].ToString().StartsWith(BeginEnv))
+                                    {
+                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                    }
+                                    if (environment["name"].ToString().StartsWith(BeginEnvFetcher))
+                                    {
+                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                    }
+                                    if (environment["name"].ToString().StartsWith(BeginEnvWs))
+                                    {
+                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                    }
+                                    if (environment["name"].ToString().StartsWith("SENTRY_"))
+                                    {
+                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                    }
+                                    if (environment["name"].ToString().StartsWith("WSGI_"))
+                                    {
+                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                    }
+                                    if (environment["name"].ToString() == "REPORTING_FOLDER")
+                                    {
+                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                    }
                                 }
                             }
-                        }
 
-                        applicationCollection.Remove(application);
-                        serverManager.CommitChanges();
-                        return;
+                            applicationCollection.Remove(application);
+                            serverManager.CommitChanges();
+                            return;
+                        }
+                        ConfigIndex++;
                     }
-                    ConfigIndex++;
                 }
-            }
             
+            }
         }
         /// <summary>
         /// Needs [site] and [cgi] sections with name, path and fullpath keys. A missing one throws
@@ -380,25 +384,27 @@ namespace Edit_Python_IIS_Configurator
             // Runs on the UI thread inside Dispatcher.Invoke, so it may call pp directly.
             // web.config is written before the commit, so the file is in place when the site is
             // saved.
-            ServerManager serverManager = new ServerManager();
-            Site site = serverManager.Sites.Add(Name, Path, Port);
-            // The http binding from Sites.Add is rewritten to carry the host header. Host web01
-            // and port 8080 give "*:8080:web01".
-            site.Bindings[0]["bindingInformation"] = string.Format("*:{1}:{0}", Host, Port);
+            using (ServerManager serverManager = new ServerManager())
+            {
+                Site site = serverManager.Sites.Add(Name, Path, Port);
+                // The http binding from Sites.Add is rewritten to carry the host header. Host web01
+                // and port 8080 give "*:8080:web01".
+                site.Bindings[0]["bindingInformation"] = string.Format("*:{1}:{0}", Host, Port);
 
-            Binding binding = site.Bindings.CreateElement("binding");
-            binding["Protocol"] = "https";
-            binding["bindingInformation"] = string.Format("*:{1}:{0}", Host, PortS);
-            site.Bindings.Add(binding);
+                Binding binding = site.Bindings.CreateElement("binding");
+                binding["Protocol"] = "https";
+                binding["bindingInformation"] = string.Format("*:{1}:{0}", Host, PortS);
+                site.Bindings.Add(binding);
 
-            site.ServerAutoStart = true;
+                site.ServerAutoStart = true;
 
-            pp.NextProgress("Creation de fichier de configuration du site");
+                pp.NextProgress("Creation de fichier de configuration du site");
 
-            CreateWebConfig(Path + "\\web.config");
+                CreateWebConfig(Path + "\\web.config");
 
-            pp.NextProgress("Activation du site " + Name + "");
-            serverManager.CommitChanges();
+                pp.NextProgress("Activation du site " + Name + "");
+                serverManager.CommitChanges();
+            }
             return true;
         }
 
@@ -462,8 +468,12 @@ namespace Edit_Python_IIS_Configurator
             {
                 var path = ini["site"]["path"];
                 // Committed separately, so the unlock stays in effect even if a later step throws.
-                UnlockSectionForSite("system.webServer/handlers", Name, serverManager);
-                serverManager.CommitChanges();
+                // A committed manager is read-only, so the unlock has its own.
+                using (ServerManager unlockManager = new ServerManager())
+                {
+                    UnlockSectionForSite("system.webServer/handlers", Name, unlockManager);
+                    unlockManager.CommitChanges();
+                }
 
                 ConfigurationElementCollection applicationCollection = serverManager.GetApplicationHostConfiguration().GetSection("system.webServer/fastCgi").GetCollection();
                 ConfigurationElement addElement = applicationCollection.CreateElement("application");
@@ -507,7 +517,7 @@ namespace Edit_Python_IIS_Configurator
                 } else
                 {
                     // Runs when nothing was kept from an earlier entry. Settings are written
-                    // first, then the fixed set below.
+                    // first, then the fixed set below for the names settings left out.
                     foreach (var item in Env)
                     {
                         AddEnviron(ref environmentVariablesCollection, item.Key, item.Value);
@@ -579,7 +589,11 @@ namespace Edit_Python_IIS_Configurator
         private void AddEnviron(ref ConfigurationElementCollection environmentVariablesCollection, string Name, string Value)
         {
             // Names are written upper-cased. Env is case-insensitive, so this cannot turn two of
-            // its names into one.
+            // its names into one. A name already in the collection keeps its value.
+            if (environmentVariablesCollection.Any(v => (string)v["name"] == Name.ToUpper()))
+            {
+                return;
+            }
             ConfigurationElement environmentVariable = environmentVariablesCollection.CreateElement("environmentVariable");
             environmentVariable["name"] = string.Format("{0}", Name.ToUpper());
             environmentVariable["value"] = string.Format("{0}", Value);

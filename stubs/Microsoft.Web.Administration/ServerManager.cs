@@ -7,30 +7,33 @@ namespace Microsoft.Web.Administration
     using System.Xml.Linq;
 
     /// <summary>
-    /// Loads applicationHost.config (an empty configuration when the file is absent).
-    /// CommitChanges writes it back, so a ServerManager made later sees what was committed.
+    /// Loads applicationHost.config (an empty configuration when the file is absent) when it is
+    /// first used. CommitChanges writes it back, so a ServerManager used later sees what was
+    /// committed.
     /// </summary>
     public class ServerManager : IDisposable
     {
         private readonly string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "applicationHost.config");
-        private readonly XDocument document;
+        private XDocument document;
 
-        public ServerManager()
+        private XDocument Document
         {
-            document = File.Exists(path) ? XDocument.Load(path) : new XDocument(new XElement("configuration"));
-            Sites = new SiteCollection(ConfigurationElement.Child(document.Root, "system.applicationHost/sites"));
+            get { return document ?? (document = File.Exists(path) ? XDocument.Load(path) : new XDocument(new XElement("configuration"))); }
         }
 
-        public SiteCollection Sites { get; }
+        public SiteCollection Sites
+        {
+            get { return new SiteCollection(ConfigurationElement.Child(Document.Root, "system.applicationHost/sites")); }
+        }
 
         public Configuration GetApplicationHostConfiguration()
         {
-            return new Configuration(document.Root);
+            return new Configuration(Document.Root);
         }
 
         public void CommitChanges()
         {
-            document.Save(path);
+            Document.Save(path);
         }
 
         public void Dispose()
