@@ -51,9 +51,9 @@ namespace Edit_Python_IIS_Configurator
         /// Environment names starting with these prefixes are copied from the removed FastCGI entry
         /// into KeepEnv. The match is case-sensitive.
         /// </summary>
-        private string BeginEnv = ("MEDIAN_");
-        private string BeginEnvFetcher = ("DATAFETCHER_");
-        private string BeginEnvWs = ("WS_");
+        private string BeginEnv = "MEDIAN_";
+        private string BeginEnvFetcher = "DATAFETCHER_";
+        private string BeginEnvWs = "WS_";
         /// <summary>
         /// Filled only by CleanCGI. When it holds anything, ConfigCGI merges these values over
         /// settings and skips its built-in defaults.
@@ -121,7 +121,7 @@ namespace Edit_Python_IIS_Configurator
             {
                 try
                 {
-                    var Output = await LoadProcess();
+                    await LoadProcess();
                 }
                 catch (Exception ex)
                 {
@@ -335,8 +335,7 @@ namespace Edit_Python_IIS_Configurator
             // split at the first '=', so "argument=a=b" gives key "argument" and value "a=b".
             // Nothing is trimmed: "host = x" stores key "host " and value " x". A repeated key in
             // one section throws ArgumentException. A repeated header adds to the same section.
-            var ier = new Uri(Assembly.GetEntryAssembly().GetName().CodeBase);
-            var currentExePath = Directory.GetParent(ier.LocalPath).FullName;
+            var currentExePath = Directory.GetParent(new Uri(Assembly.GetEntryAssembly().GetName().CodeBase).LocalPath).FullName;
             var iniFile = currentExePath + "\\settings.ini";
             string LastSection = "";
             Dictionary<string, Dictionary<string, string>> local = new Dictionary<string, Dictionary<string, string>>();
@@ -402,7 +401,7 @@ namespace Edit_Python_IIS_Configurator
 
                 CreateWebConfig(Path + "\\web.config");
 
-                pp.NextProgress("Activation du site " + Name + "");
+                pp.NextProgress("Activation du site " + Name);
                 serverManager.CommitChanges();
             }
             return true;
@@ -478,8 +477,8 @@ namespace Edit_Python_IIS_Configurator
                 ConfigurationElementCollection applicationCollection = serverManager.GetApplicationHostConfiguration().GetSection("system.webServer/fastCgi").GetCollection();
                 ConfigurationElement addElement = applicationCollection.CreateElement("application");
 
-                addElement["fullPath"] = string.Format("{0}", Fullpath);
-                addElement["arguments"] = string.Format("{0}", Argument);
+                addElement["fullPath"] = Fullpath;
+                addElement["arguments"] = Argument;
                 // 0 lets IIS choose the instance count. Timeouts are in seconds, and each process
                 // is recycled after 1000 requests. With IgnoreAndReturn200, stderr output is
                 // ignored and the response is 200.
@@ -595,8 +594,8 @@ namespace Edit_Python_IIS_Configurator
                 return;
             }
             ConfigurationElement environmentVariable = environmentVariablesCollection.CreateElement("environmentVariable");
-            environmentVariable["name"] = string.Format("{0}", Name.ToUpper());
-            environmentVariable["value"] = string.Format("{0}", Value);
+            environmentVariable["name"] = Name.ToUpper();
+            environmentVariable["value"] = Value;
             environmentVariablesCollection.Add(environmentVariable);
         }
 
