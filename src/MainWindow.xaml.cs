@@ -41,7 +41,7 @@ namespace Edit_Python_IIS_Configurator
         /// Cleared only by CleanCGI when the fastCgi section cannot be read. LoadProcess then skips
         /// every FastCGI step.
         /// </summary>
-        private bool AsCgi = true;
+        private bool HasCgi = true;
         /// <summary>
         /// Set false by any failed settings check or cleanup. Window_Loaded then shuts down without
         /// changing IIS.
@@ -180,12 +180,12 @@ namespace Edit_Python_IIS_Configurator
                 }
                 catch (COMException)
                 {
-                    AsCgi = false;
+                    HasCgi = false;
                     MessageBox.Show("Le module CGI n'est pas installée !", "Erreur CGI");
                 }
             
 
-                if (AsCgi)
+                if (HasCgi)
                 {
                     ConfigurationElementCollection applicationCollection = fastCgiElement.GetCollection();
 
@@ -212,29 +212,29 @@ namespace Edit_Python_IIS_Configurator
                                     {
                                         KeepEnv.Add(name, environment["value"].ToString());
                                     }
-                                    if (environment["name"].ToString().StartsWith(BeginEnv))
+                                    if (name.StartsWith(BeginEnv))
                                     {
-                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                        KeepEnv.Add(name, environment["value"].ToString());
                                     }
-                                    if (environment["name"].ToString().StartsWith(BeginEnvFetcher))
+                                    if (name.StartsWith(BeginEnvFetcher))
                                     {
-                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                        KeepEnv.Add(name, environment["value"].ToString());
                                     }
-                                    if (environment["name"].ToString().StartsWith(BeginEnvWs))
+                                    if (name.StartsWith(BeginEnvWs))
                                     {
-                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                        KeepEnv.Add(name, environment["value"].ToString());
                                     }
-                                    if (environment["name"].ToString().StartsWith("SENTRY_"))
+                                    if (name.StartsWith("SENTRY_"))
                                     {
-                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                        KeepEnv.Add(name, environment["value"].ToString());
                                     }
-                                    if (environment["name"].ToString().StartsWith("WSGI_"))
+                                    if (name.StartsWith("WSGI_"))
                                     {
-                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                        KeepEnv.Add(name, environment["value"].ToString());
                                     }
-                                    if (environment["name"].ToString() == "REPORTING_FOLDER")
+                                    if (name == "REPORTING_FOLDER")
                                     {
-                                        KeepEnv.Add(environment["name"].ToString(), environment["value"].ToString());
+                                        KeepEnv.Add(name, environment["value"].ToString());
                                     }
                                 }
                             }
@@ -293,7 +293,7 @@ namespace Edit_Python_IIS_Configurator
 
             // FastCGI is configured only when its section was readable and [site], [cgi] and [env]
             // all exist. Otherwise the site is created alone.
-            if (AsCgi && ini.ContainsKey("site") && ini.ContainsKey("cgi") && ini.ContainsKey("env"))
+            if (HasCgi && ini.ContainsKey("site") && ini.ContainsKey("cgi") && ini.ContainsKey("env"))
             {
                 Log("Configuring FastCGI");
                 await Task.Run(() =>
@@ -345,11 +345,11 @@ namespace Edit_Python_IIS_Configurator
             }
             foreach (var line in File.ReadAllLines(iniFile))
             {
-                Match matchr = Regex.Match(line, @"^\[(\w+)\]", RegexOptions.IgnoreCase);
+                Match header = Regex.Match(line, @"^\[(\w+)\]", RegexOptions.IgnoreCase);
 
-                if (matchr.Success)
+                if (header.Success)
                 {
-                    LastSection = matchr.Groups[1].Value;
+                    LastSection = header.Groups[1].Value;
                 }
                 else
                 {
@@ -574,11 +574,11 @@ namespace Edit_Python_IIS_Configurator
 
                 // First throws when no site has this name, and the exception reaches
                 // Window_Loaded.
-                var siteName = serverManager.Sites.First(s => s.Name == Name);
-                if (siteName != null)
+                var site = serverManager.Sites.First(s => s.Name == Name);
+                if (site != null)
                 {
-                    siteName.Stop(); // Arrêt du site
-                    siteName.Start(); // Rédemarrer à nouveau le site
+                    site.Stop(); // Arrêt du site
+                    site.Start(); // Rédemarrer à nouveau le site
                 }
             }
             return true;
